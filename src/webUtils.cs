@@ -17,7 +17,6 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 
-using Eco.Gameplay.Systems.Chat;
 using Eco.Shared.Utils;
 using Eco.Shared.Localization;
 using System.IO;

@@ -45,7 +45,7 @@ namespace ModUtils
 
             // Blocks are deleted after the objects in the same box have been destroyed.
             foreach(Vector3i pos in Vector3i.XYZIterInclusive(startPos, endPos)) {
-                World.World.DeleteBlock(pos);
+                World.DeleteBlock(pos);
             }
         }
     }
