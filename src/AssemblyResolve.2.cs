@@ -33,7 +33,7 @@ namespace ModUtils
             {
                 if (resource == path)
                 {
-                    Stream stream = assembly.GetManifestResourceStream(resource);
+                    using Stream stream = assembly.GetManifestResourceStream(resource);
                     byte[] assemblyBinary = new byte[stream.Length];
                     // A single Read call; the buffer is sized from stream.Length, so the stream
                     // must report its length.
@@ -72,7 +72,8 @@ namespace ModUtils
 
             AppDomain.CurrentDomain.AssemblyResolve += (s, args) =>
             {
-                string assemName = args.Name.Substring(0, args.Name.IndexOf(","));
+                int commaIndex = args.Name.IndexOf(",");
+                string assemName = commaIndex < 0 ? args.Name : args.Name.Substring(0, commaIndex);
                 try
                 {
                     if (LogAssemblyResolveEvents)

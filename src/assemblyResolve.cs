@@ -36,7 +36,7 @@ namespace ModUtils
             foreach(string PossiblePath in assembly.GetManifestResourceNames())
             {
                 if (PossiblePath != assembyPath) continue;
-                Stream fs = assembly.GetManifestResourceStream(PossiblePath);
+                using Stream fs = assembly.GetManifestResourceStream(PossiblePath);
                 byte[] assemblyData = new byte[fs.Length];
                 fs.Read(assemblyData, 0, assemblyData.Length);
                 Assembly resolvedAsm = Assembly.Load(assemblyData);
