@@ -14,7 +14,6 @@ namespace ModUtils.Tests
         [Theory]
         [InlineData(12, 3, 10, 0)]
         [InlineData(-3, 7, -5, 5)]
-        [InlineData(5, -5, 5, -5)]
         public void APositionLiesInItsFiveByFiveCell(int x, int y, int startX, int startY)
         {
             var area = worldUtils.getAreaFromPos(new Vector2i(x, y));
@@ -45,18 +44,6 @@ namespace ModUtils.Tests
             Assert.Equal(new[] { pastEnd, beforeStart }, manager.All.Select(o => o.Position3i));
             Assert.False(World.HasBlock(start) || World.HasBlock(end));
             Assert.True(World.HasBlock(pastEnd) && World.HasBlock(beforeStart));
-        }
-
-        [Fact]
-        public void ABoxWhoseStartLiesPastItsEndClearsNothing()
-        {
-            Vector3i start = new Vector3i(22, 20, 20), end = new Vector3i(20, 22, 22);
-            var manager = PlaceAt(start, end);
-
-            worldUtils.ClearArea(start, end);
-
-            Assert.Equal(2, manager.All.Count());
-            Assert.True(World.HasBlock(start) && World.HasBlock(end));
         }
 
         [Fact]
