@@ -24,29 +24,28 @@ namespace ModUtils
         }
 
         /// <summary>
-        /// Registeres an embedded assembly
+        /// Registers an embedded assembly
         /// </summary>
         /// <param name="assembly">The assembly that registers</param>
         /// <param name="path">path to the embedded assembly relative to the assembly invoking this</param>
         public static void RegisterEmbeddedAssembly(Assembly assembly, string path)
         {
-            string assembyPath = path;
             // The resource name must equal the path exactly, because names are compared as plain
             // strings.
-            foreach(string PossiblePath in assembly.GetManifestResourceNames())
+            foreach(string resourceName in assembly.GetManifestResourceNames())
             {
-                if (PossiblePath != assembyPath) continue;
-                using Stream fs = assembly.GetManifestResourceStream(PossiblePath);
-                byte[] assemblyData = new byte[fs.Length];
-                fs.Read(assemblyData, 0, assemblyData.Length);
+                if (resourceName != path) continue;
+                using Stream stream = assembly.GetManifestResourceStream(resourceName);
+                byte[] assemblyData = new byte[stream.Length];
+                stream.Read(assemblyData, 0, assemblyData.Length);
                 Assembly resolvedAsm = Assembly.Load(assemblyData);
-                AssemblyName Asmname = resolvedAsm.GetName();
+                AssemblyName resolvedAsmName = resolvedAsm.GetName();
                 // When an assembly with the same simple name was registered earlier, the newer
                 // version wins. For example, 1.0 registered and 1.2 arriving replaces it, while
                 // 0.9 or an equal 1.0 leaves the earlier copy in place.
-                if (registeredAssemblies.ContainsKey(Asmname.Name)) {
-                    Assembly oldAssebmlyCopy = registeredAssemblies[Asmname.Name];
-                    if(Asmname.Version > oldAssebmlyCopy.GetName().Version) registeredAssemblies[Asmname.Name] = resolvedAsm;
+                if (registeredAssemblies.ContainsKey(resolvedAsmName.Name)) {
+                    Assembly oldAssemblyCopy = registeredAssemblies[resolvedAsmName.Name];
+                    if(resolvedAsmName.Version > oldAssemblyCopy.GetName().Version) registeredAssemblies[resolvedAsmName.Name] = resolvedAsm;
                 }
                 else
                     registeredAssemblies[resolvedAsm.GetName().Name] = resolvedAsm;
@@ -82,10 +81,10 @@ namespace ModUtils
                                 Log.WriteWarningLineLocStr($"\tRequested by: \"{args.RequestingAssembly}");
                             }
 
-                            foreach (var i in AppDomain.CurrentDomain.GetAssemblies())
-                                if (i.ToString() == assemblyName) {
+                            foreach (var loadedAssembly in AppDomain.CurrentDomain.GetAssemblies())
+                                if (loadedAssembly.ToString() == assemblyName) {
                                     if (LogAssemblyResolveEvents) Log.WriteWarningLineLocStr("\tAssembly already loaded!\n");
-                                    return i;
+                                    return loadedAssembly;
                                 }
 
                             // Returning null lets the runtime try other handlers or report the
