@@ -22,7 +22,7 @@ namespace ModUtils
         /// Created lazily on first use, so a patch is made only when a mod requests one.
         /// </summary>
         static HarmonyLib.Harmony harmonyInstance { get { if (_harmonyInstance == null) { _harmonyInstance = new HarmonyLib.Harmony("prinetro.ModUtils");} return _harmonyInstance; } }
-        static HashSet<Assembly> MvcAsseblies = new HashSet<Assembly>();
+        static HashSet<Assembly> MvcAssemblies = new HashSet<Assembly>();
         static SortedList<int, StaticFileOptions> StaticFileOptions =
             new SortedList<int, StaticFileOptions>(Comparer<int>.Create((a, b) => {int c = a.CompareTo(b); if (c == 0) { return 1; }; return -c;}));
 
@@ -31,7 +31,7 @@ namespace ModUtils
             // Controllers must be added before the server's ConfigureServices runs. After it runs,
             // the set has been consumed and set to null.
             if (MvcRegistrationComplete) { throw new InvalidOperationException("Webserver has already been set up. Run ModUtils.WebUtils.MarkAssemblyForMvc(System.Reflection.Assembly) before server initialization is started."); }
-            MvcAsseblies.Add(assembly);
+            MvcAssemblies.Add(assembly);
             ApplyMVCInjections();
         }
 
@@ -73,13 +73,13 @@ namespace ModUtils
             MvcRegistrationComplete = true;
 
             // Add assemblies we need controllers from.
-            foreach (Assembly webAssembly in MvcAsseblies)
+            foreach (Assembly webAssembly in MvcAssemblies)
             {
                 // AddMvc is called once per assembly. Each call adds an application part to the
                 // same collection.
                 services.AddMvc().AddApplicationPart(webAssembly);
             }
-            MvcAsseblies = null; // Don't need it anymore, delete from memory.
+            MvcAssemblies = null; // Don't need it anymore, delete from memory.
         }
 
         // Priorities >= 0 are injected before "StaticFiles". (Eco.WebServer.Web.Startup.SetupStaticFiles Prefix)

@@ -47,7 +47,7 @@ namespace ModUtils
 			}
 		}
 
-        static HashSet<Assembly> MvcAsseblies = new HashSet<Assembly>(); 
+        static HashSet<Assembly> MvcAssemblies = new HashSet<Assembly>(); 
         /// <summary>
         /// The comparer sorts keys in descending order and never reports two keys as equal, so
         /// duplicate priorities are accepted. For example, priorities 5, 0 and -3 enumerate as 5,
@@ -61,7 +61,7 @@ namespace ModUtils
         public static void MarkAssemblyForMvc(Assembly assembly)
         {
             if(MvcRegistrationComplete) throw new InvalidOperationException("Webserver has already been set up. Run ModUtils.WebUtils.MarkAssemblyForMvc(System.Reflection.Assembly) before server initialization is started.");
-            MvcAsseblies.Add(assembly);
+            MvcAssemblies.Add(assembly);
             ApplyMVCInjections();
         }
         public static void RegisterStaticFileForWebserver(StaticFileOptions options, int priority = 0)
@@ -86,43 +86,43 @@ namespace ModUtils
         {
             if (StaticFileInjected) return;
             StaticFileInjected = true;
-            var realConfigureServices = typeof(Eco.WebServer.Web.Startup).GetMethod("SetupStaticFiles", BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public, null, new Type[] { typeof(IApplicationBuilder) }, null);
-            var injectConfigureServices1 = typeof(webUtils).GetMethod("SetupStaticFilesPrefixInj", BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public);
-            var injectConfigureServices2 = typeof(webUtils).GetMethod("SetupStaticFilesSuffixInj", BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public);
+            var realSetupStaticFiles = typeof(Eco.WebServer.Web.Startup).GetMethod("SetupStaticFiles", BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public, null, new Type[] { typeof(IApplicationBuilder) }, null);
+            var injectSetupStaticFilesPrefix = typeof(webUtils).GetMethod("SetupStaticFilesPrefixInj", BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public);
+            var injectSetupStaticFilesSuffix = typeof(webUtils).GetMethod("SetupStaticFilesSuffixInj", BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public);
             // A prefix and a postfix wrap SetupStaticFiles. Options with a non-negative priority
             // go in before the server's own static files, and negative ones go in after.
-            harmonyInstance.Patch(realConfigureServices, new HarmonyMethod(injectConfigureServices1), new HarmonyMethod(injectConfigureServices2));
+            harmonyInstance.Patch(realSetupStaticFiles, new HarmonyMethod(injectSetupStaticFilesPrefix), new HarmonyMethod(injectSetupStaticFilesSuffix));
         }
 
         static void ConfigureServicesInj(IServiceCollection services)
         {
             MvcRegistrationComplete = true;
-            foreach (var i in MvcAsseblies)
-                services.AddMvc().AddApplicationPart(i);
+            foreach (var webAssembly in MvcAssemblies)
+                services.AddMvc().AddApplicationPart(webAssembly);
             // The set is dropped after use. Later MarkAssemblyForMvc calls throw on the completion
             // flag before they reach it.
-            MvcAsseblies = null;
+            MvcAssemblies = null;
         }
 
         static void SetupStaticFilesPrefixInj(IApplicationBuilder appBuilder)
         {
             StaticFileRegistrationComplete = true;
-            foreach (var p in StaticFileOptions) {
+            foreach (var fileOptions in StaticFileOptions) {
                 // Keys are in descending order, so the first negative key means every remaining
                 // key is negative and belongs to the suffix.
-                if (p.Key < 0) break;
-                appBuilder.UseStaticFiles(p.Value);
+                if (fileOptions.Key < 0) break;
+                appBuilder.UseStaticFiles(fileOptions.Value);
             }
         }
 
         static void SetupStaticFilesSuffixInj(IApplicationBuilder appBuilder)
         {
             StaticFileRegistrationComplete = true;
-            foreach (var p in StaticFileOptions) {
+            foreach (var fileOptions in StaticFileOptions) {
                 // Non-negative priorities were already added in the prefix. With 5, 0 and -3, the
                 // prefix adds 5 then 0, and this loop adds only -3.
-                if (p.Key >= 0) continue;
-                appBuilder.UseStaticFiles(p.Value);
+                if (fileOptions.Key >= 0) continue;
+                appBuilder.UseStaticFiles(fileOptions.Value);
             }
             // Dropped after the suffix runs. Later registrations are stopped by the completion
             // flag.
