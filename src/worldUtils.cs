@@ -23,8 +23,7 @@ namespace ModUtils
             // which yields the area (-5, 5) to (0, 10).
             int AreaX = (int)Math.Floor((double)pos.X / 5) * 5;
             int AreaY = (int)Math.Floor((double)pos.Y / 5) * 5;
-            WorldArea returnArea = new WorldArea(new Vector2i(AreaX, AreaY), new Vector2i(AreaX+5, AreaY+5));
-            return returnArea;
+            return new WorldArea(new Vector2i(AreaX, AreaY), new Vector2i(AreaX+5, AreaY+5));
         }
 
         /// <summary>
